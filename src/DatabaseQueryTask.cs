@@ -4,7 +4,6 @@ using System.Xml;
 using ValteMex.Logging;
 using ValteMex.Orion.Common;
 using ICSharpCode.SharpZipLib.Zip;
-using ValteMex.InformationService.Contract2;
 using System.IO;
 
 

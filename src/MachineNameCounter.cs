@@ -2,13 +2,12 @@ using System;
 
 namespace ValteMex.Diagnostics {
     /// <summary>
-    /// Prefixes the machine name each time it queries, so a second query would prefix it again.
+    /// Reads the configured instance prefixed with the machine name.
     /// </summary>
     internal class MachineNameCounter : Counter {
         protected override void QueryCounter() {
             try {
-                InstanceName = Environment.MachineName + "\\" + InstanceName;
-                var item = GetPeformanceCounter(CategoryName, CounterName, InstanceName);
+                var item = GetPeformanceCounter(CategoryName, CounterName, Environment.MachineName + "\\" + InstanceName);
                 ProcessCounter(item);
             } catch (InvalidOperationException) {}
         }

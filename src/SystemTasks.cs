@@ -215,8 +215,8 @@ namespace ValteMex.Diagnostics
                 counter++;
 
                 // The check runs after the row is written, so with maxEntryCount 0 one entry is
-                // written, and with 10 eleven are.
-                if(counter > this.maxEntryCount)
+                // written, and with 10 ten are.
+                if(counter >= this.maxEntryCount)
                 {
                     return;
                 }
