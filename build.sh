@@ -6,5 +6,7 @@ if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null; then
     apt-get update
     DEBIAN_FRONTEND=noninteractive apt-get install -y mono-devel libmono-system-windows-forms4.0-cil xvfb
 fi
+dotnet build stubs/SqlServer
 dotnet build tests
+bash stubs/SqlServer/start.sh
 xvfb-run -a dotnet test tests --no-build

@@ -61,6 +61,23 @@ namespace ValteMex.Diagnostics.Tests
             return entries;
         }
 
+        /// <summary>
+        /// Runs SQL on the program's database, to set up what a task reads.
+        /// </summary>
+        public static void Sql(string sql)
+        {
+            using (var connection = ValteMex.Orion.Common.DatabaseFunctions.OpenNewDatabaseConnection())
+            using (var command = new System.Data.SqlClient.SqlCommand(sql, connection))
+            {
+                command.ExecuteNonQuery();
+            }
+        }
+
+        public static string NewTableName()
+        {
+            return "t" + Guid.NewGuid().ToString("N").Substring(0, 12);
+        }
+
         public static string[] Lines(string text)
         {
             return text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
