@@ -14,7 +14,7 @@ namespace ValteMex.Logging
     /// </summary>
     public class Log
     {
-        public const string FileName = "ValteMex.Diagnostics.log";
+        private const string FileName = "ValteMex.Diagnostics.log";
 
         private readonly ILog log;
 

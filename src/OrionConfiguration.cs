@@ -8,7 +8,7 @@ namespace ValteMex.Orion.Common
     /// </summary>
     public static class OrionConfiguration
     {
-        public const string ConnectionStringName = "Orion";
+        private const string ConnectionStringName = "Orion";
 
         private static string connectionString;
 

@@ -7,7 +7,7 @@ if ! command -v pg_ctlcluster >/dev/null; then
     apt-get update
     DEBIAN_FRONTEND=noninteractive apt-get install -y postgresql
 fi
-pg_ctlcluster 15 main start 2>/dev/null || pg_ctlcluster 15 main status >/dev/null
+pg_ctlcluster 15 main start >/dev/null 2>&1 || pg_ctlcluster 15 main status >/dev/null
 psql_postgres() { runuser -u postgres -- psql -v ON_ERROR_STOP=1 -tAc "$1"; }
 [ "$(psql_postgres "SELECT 1 FROM pg_roles WHERE rolname = 'diagnostics'")" = 1 ] ||
     psql_postgres "CREATE ROLE diagnostics LOGIN PASSWORD 'diagnostics'"
