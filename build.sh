@@ -9,4 +9,6 @@ fi
 dotnet build stubs/SqlServer
 dotnet build tests
 bash stubs/SqlServer/start.sh
-xvfb-run -a dotnet test tests --no-build
+# -noreset: Mono opens and closes one display connection before WinForms opens its own; a server
+# that resets when that first client leaves can drop the next connection.
+xvfb-run -a -s -noreset dotnet test tests --no-build
