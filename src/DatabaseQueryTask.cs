@@ -80,9 +80,10 @@ namespace ValteMex.Diagnostics
                     using (StreamWriter txtFile = outputMessageIsFile ? null : new StreamWriter(File.Open(tempFileName, FileMode.OpenOrCreate), System.Text.Encoding.UTF8))
                     {
                         // Batches are split on "GO" followed by CRLF only, so a GO with a bare LF
-                        // or trailing spaces stays inside the batch text. Every batch but the last
-                        // runs without output; only the last one is captured.
-                        var queryLines = this.query.Replace("GO\r\n", "~").Split('~');
+                        // or trailing spaces stays inside the batch text, and empty batches are
+                        // skipped. Every batch but the last runs without output; only the last one
+                        // is captured.
+                        var queryLines = this.query.Split(new[] { "GO\r\n" }, StringSplitOptions.RemoveEmptyEntries);
                         using (var connection = DatabaseFunctions.OpenNewDatabaseConnection())
                         {
                             if (queryLines.Length > 1)
@@ -163,7 +164,7 @@ namespace ValteMex.Diagnostics
 
                 // Same batch split as message mode: leading batches run for side effects, and the
                 // last batch must be the query returning rows.
-                var queryLines = this.query.Replace("GO\r\n", "~").Split('~');
+                var queryLines = this.query.Split(new[] { "GO\r\n" }, StringSplitOptions.RemoveEmptyEntries);
                 using (var connection = DatabaseFunctions.OpenNewDatabaseConnection())
                 {
                     if (queryLines.Length > 1)

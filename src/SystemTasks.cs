@@ -195,30 +195,32 @@ namespace ValteMex.Diagnostics
         {
             
             // Reads the named log on the local machine.
-            EventLog eventLog = new EventLog(logName);
-            int counter = 0;
-            // write all entries
-			csvFile.WriteLine("Entry Type, Generated Time, Source, Category, Computer, Message");
-			EventLogEntryCollection entryCollection = eventLog.Entries;
-			for (int i = entryCollection.Count - 1; i >= 0; i--) // Docs indicate earliest entries first, confirmed in practice.
+            using (EventLog eventLog = new EventLog(logName))
             {
-            	EventLogEntry entry = entryCollection[i];
-
-                DiagnosticsHelper.AddCsvEntry(csvFile, entry.EntryType.ToString());
-                DiagnosticsHelper.AddCsvEntry(csvFile, entry.TimeGenerated.ToString());
-                DiagnosticsHelper.AddCsvEntry(csvFile, entry.Source);
-                DiagnosticsHelper.AddCsvEntry(csvFile, entry.Category);
-                DiagnosticsHelper.AddCsvEntry(csvFile, entry.MachineName);
-                DiagnosticsHelper.AddCsvEntry(csvFile, entry.Message);
-                csvFile.WriteLine();
-
-                counter++;
-
-                // The check runs after the row is written, so with maxEntryCount 0 one entry is
-                // written, and with 10 ten are.
-                if(counter >= this.maxEntryCount)
+                int counter = 0;
+                // write all entries
+				csvFile.WriteLine("Entry Type, Generated Time, Source, Category, Computer, Message");
+				EventLogEntryCollection entryCollection = eventLog.Entries;
+				for (int i = entryCollection.Count - 1; i >= 0; i--) // Docs indicate earliest entries first, confirmed in practice.
                 {
-                    return;
+                	EventLogEntry entry = entryCollection[i];
+
+                    DiagnosticsHelper.AddCsvEntry(csvFile, entry.EntryType.ToString());
+                    DiagnosticsHelper.AddCsvEntry(csvFile, entry.TimeGenerated.ToString());
+                    DiagnosticsHelper.AddCsvEntry(csvFile, entry.Source);
+                    DiagnosticsHelper.AddCsvEntry(csvFile, entry.Category);
+                    DiagnosticsHelper.AddCsvEntry(csvFile, entry.MachineName);
+                    DiagnosticsHelper.AddCsvEntry(csvFile, entry.Message);
+                    csvFile.WriteLine();
+
+                    counter++;
+
+                    // The check runs after the row is written, so with maxEntryCount 0 one entry is
+                    // written, and with 10 ten are.
+                    if(counter >= this.maxEntryCount)
+                    {
+                        return;
+                    }
                 }
             }
         }

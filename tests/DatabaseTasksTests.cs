@@ -12,19 +12,19 @@ namespace ValteMex.Diagnostics.Tests
         {
             string table = Runner.NewTableName();
             string query = "CREATE TABLE " + table + " (name varchar(20), amount int)\r\nGO\r\n" +
-                "INSERT INTO " + table + " VALUES ('say \"hi\"', 1), ('b', NULL)\r\nGO\r\n" +
-                "SELECT name, amount FROM " + table + " ORDER BY name";
+                "INSERT INTO " + table + " VALUES ('say \"hi\" ~', 1), ('b', NULL)\r\nGO\r\n" +
+                "SELECT name, amount FROM " + table + " ORDER BY name\r\nGO\r\n";
             string csv = Runner.RunGroup("<DatabaseQueryTask Description='Query' OutputFile='query.csv' OutputMessages='false' OutputMessageIsFile='false'>" +
                 SecurityElement.Escape(query) + "</DatabaseQueryTask>")["query.csv"];
-            Assert.Equal(new[] { "\"name\",\"amount\",", "\"b\",\"\",", "\"say \"\"hi\"\"\",\"1\"," }, Runner.Lines(csv));
+            Assert.Equal(new[] { "\"name\",\"amount\",", "\"b\",\"\",", "\"say \"\"hi\"\" ~\",\"1\"," }, Runner.Lines(csv));
         }
 
         [Fact]
         public void MessagesGiveTheLastBatchPrintsOnly()
         {
             string text = Runner.RunGroup("<DatabaseQueryTask Description='Messages' OutputFile='messages.txt' OutputMessages='true' OutputMessageIsFile='false'>" +
-                "PRINT 'earlier batch'\r\nGO\r\nPRINT 'one'\r\nSELECT 1\r\nPRINT CONCAT('two', 2)</DatabaseQueryTask>")["messages.txt"];
-            Assert.Equal(new[] { "one", "two2" }, Runner.Lines(text));
+                "PRINT 'earlier batch'\r\nGO\r\nPRINT 'one ~'\r\nSELECT 1\r\nPRINT CONCAT('two', 2)\r\nGO\r\n</DatabaseQueryTask>")["messages.txt"];
+            Assert.Equal(new[] { "one ~", "two2" }, Runner.Lines(text));
         }
 
         [Fact]
