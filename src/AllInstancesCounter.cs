@@ -19,7 +19,7 @@ namespace ValteMex.Diagnostics {
                             continue;
                         }
 
-                        var item = GetPeformanceCounter(CategoryName, CounterName, instance);
+                        var item = GetPerformanceCounter(CategoryName, CounterName, instance);
                         ProcessCounter(item);
                     } catch (InvalidOperationException) { }
                 }

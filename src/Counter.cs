@@ -127,7 +127,7 @@ namespace ValteMex.Diagnostics {
             return _result;
         }
 
-        protected PerformanceCounter GetPeformanceCounter(string category, string counter, string instance) {
+        protected PerformanceCounter GetPerformanceCounter(string category, string counter, string instance) {
             // Key is a plain concatenation, so reused counters keep their state between NextValue
             // calls.
             var key = category + counter + instance;

@@ -37,7 +37,7 @@ namespace ValteMex.Orion.Common
         /// <summary>
         /// The processor time of all processors over one second.
         /// </summary>
-        public static string GetCPUCurrentUssage()
+        public static string GetCPUCurrentUsage()
         {
             using (PerformanceCounter counter = new PerformanceCounter("Processor", "% Processor Time", "_Total"))
             {

@@ -7,7 +7,7 @@ namespace ValteMex.Diagnostics {
     internal class MachineNameCounter : Counter {
         protected override void QueryCounter() {
             try {
-                var item = GetPeformanceCounter(CategoryName, CounterName, Environment.MachineName + "\\" + InstanceName);
+                var item = GetPerformanceCounter(CategoryName, CounterName, Environment.MachineName + "\\" + InstanceName);
                 ProcessCounter(item);
             } catch (InvalidOperationException) {}
         }

@@ -12,7 +12,7 @@ namespace ValteMex.Diagnostics {
                 var processes = Process.GetProcessesByName(InstanceName);
                 foreach ( var process in processes ) {
                     var instanceName = string.Format("pid {0}", process.Id);
-                    var item = GetPeformanceCounter(CategoryName, CounterName, instanceName);
+                    var item = GetPerformanceCounter(CategoryName, CounterName, instanceName);
                     ProcessCounter(item);
                 }
             } catch (InvalidOperationException) {}

@@ -8,11 +8,11 @@ namespace ValteMex.Diagnostics {
     internal class SequenceCounter : Counter {
         protected override void QueryCounter() {
             try {
-                var item = GetPeformanceCounter(CategoryName, CounterName, InstanceName);
+                var item = GetPerformanceCounter(CategoryName, CounterName, InstanceName);
                 ProcessCounter(item);
                 for ( var i = 1; ;i++ ) {
                     var instanceName = string.Format("{0}#{1}", InstanceName, i);
-                    item = GetPeformanceCounter(CategoryName, CounterName, instanceName);
+                    item = GetPerformanceCounter(CategoryName, CounterName, instanceName);
                     ProcessCounter(item);
                 }
 

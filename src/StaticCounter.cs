@@ -8,7 +8,7 @@ namespace ValteMex.Diagnostics {
     internal class StaticCounter : Counter {
         protected override void QueryCounter() {
             try {
-                var item = GetPeformanceCounter(CategoryName, CounterName, InstanceName);
+                var item = GetPerformanceCounter(CategoryName, CounterName, InstanceName);
                 ProcessCounter(item);
             } catch (InvalidOperationException) {}
         }

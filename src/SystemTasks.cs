@@ -83,7 +83,7 @@ namespace ValteMex.Diagnostics
             csvFile.WriteLine();
 
             DiagnosticsHelper.AddCsvEntry(csvFile, "CurrentCPUUssage");
-            DiagnosticsHelper.AddCsvEntry(csvFile, EnvironmentInfoHelper.GetCPUCurrentUssage());
+            DiagnosticsHelper.AddCsvEntry(csvFile, EnvironmentInfoHelper.GetCPUCurrentUsage());
             csvFile.WriteLine();
 
             DiagnosticsHelper.AddCsvEntry(csvFile, "TotalPhysicalMemmory");
@@ -128,15 +128,15 @@ namespace ValteMex.Diagnostics
             // the log name.
             this.description = GetAttribute(node, "Description", true);
             this.description = string.IsNullOrEmpty(this.description) ? string.Format(ValteMex.Orion.Core.Strings.Resources.DIAGNCODE_VB1_5, logName) : description;
-            string maxEntryCountAttribue = GetAttribute(node, "MaxEntryCount", true);
+            string maxEntryCountAttribute = GetAttribute(node, "MaxEntryCount", true);
 
             // A missing, empty or non-numeric MaxEntryCount leaves the limit at 0; a number
             // outside the Int32 range raises OverflowException, which this catch does not handle.
-            if(maxEntryCountAttribue.Length > 0)
+            if(maxEntryCountAttribute.Length > 0)
             {
                 try
                 {
-                    this.maxEntryCount = Convert.ToInt32(maxEntryCountAttribue);
+                    this.maxEntryCount = Convert.ToInt32(maxEntryCountAttribute);
                 }
                 catch(FormatException)
                 {
