@@ -146,15 +146,15 @@ namespace ValteMex.Diagnostics {
         protected void ProcessCounter(PerformanceCounter item) {
             string resultLine;
 
-            var temp = item.NextValue();
+            var value = item.NextValue();
             // Whole values are printed with group separators and no decimals, e.g. 12345 as
             // "12,345" in en-US; quotes keep the separator inside one CSV field.
-            if (temp == (int)temp) {
+            if (value == (int)value) {
                 SetNumberFormatInfoDecimalDigits(0);
-                resultLine = string.Format("{0},{1},{2},\"{3}\"", item.CategoryName, item.CounterName, item.InstanceName, temp.ToString("N", _currentCultureInfoInstance.NumberFormat));
+                resultLine = string.Format("{0},{1},{2},\"{3}\"", item.CategoryName, item.CounterName, item.InstanceName, value.ToString("N", _currentCultureInfoInstance.NumberFormat));
             }
             else {
-                resultLine = string.Format("{0},{1},{2},\"{3}\"", item.CategoryName, item.CounterName, item.InstanceName, temp);
+                resultLine = string.Format("{0},{1},{2},\"{3}\"", item.CategoryName, item.CounterName, item.InstanceName, value);
             }
 
             if (string.IsNullOrEmpty(_result)) {

@@ -50,9 +50,9 @@ namespace ValteMex.Diagnostics
             // ends once no counter reports a positive Span.
             do
             {
-                foreach (var cline in _counters)
+                foreach (var counter in _counters)
                 {
-                    cline.Run();
+                    counter.Run();
                 }
 
                 int nextQueryTime = GetNextQueryTime();
@@ -115,17 +115,17 @@ namespace ValteMex.Diagnostics
         {
             int nextQueryTime = 0;
 
-            foreach (Counter cline in _counters)
+            foreach (Counter counter in _counters)
             {
-                if (cline.Span.TotalMilliseconds > 0.0)
+                if (counter.Span.TotalMilliseconds > 0.0)
                 {
                     if (nextQueryTime == 0)
                     {
-                        nextQueryTime = (int)cline.Span.TotalMilliseconds;
+                        nextQueryTime = (int)counter.Span.TotalMilliseconds;
                     }
                     else
                     {
-                        nextQueryTime = (int)Math.Min(nextQueryTime, cline.Span.TotalMilliseconds);
+                        nextQueryTime = (int)Math.Min(nextQueryTime, counter.Span.TotalMilliseconds);
                     }
                 }
             }
