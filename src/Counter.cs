@@ -109,7 +109,7 @@ namespace ValteMex.Diagnostics {
             if (_queriedOnce) {
                 TimeSpan timePassed = (DateTime.Now - _lastQueryTime);
                 if (timePassed.TotalMilliseconds >= Span.TotalMilliseconds) {
-                    Span = new TimeSpan(0);
+                    Span = TimeSpan.Zero;
                     needToCollect = true;
                 } else {
                     // TimeSpan is immutable and the result is discarded, so Span keeps its

@@ -31,7 +31,7 @@ namespace ValteMex.Diagnostics
         {
             // Runs whether the work succeeded, failed or was cancelled, so the dialog always shows
             // a full bar and closes.
-            progressBar.Value = 100;
+            progressBar.Value = progressBar.Maximum;
             Close();
         }
     }
